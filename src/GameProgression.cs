@@ -103,7 +103,7 @@ public class GameProgression : MonoBehaviour
 		OnSpeedLevelIndexChanged?.Invoke(SpeedLevelIndex);
 	}
 
-	public void StartNewCycle(float cycleMultiplicator)
+	public void StartNewCycle(float cycleMultiplicator = 1)
 	{
 		// The logical cycle restarts on the boundary of the last completed real cycle, not at the
 		// current time.

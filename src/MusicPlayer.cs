@@ -40,7 +40,7 @@ public class MusicPlayer : MonoBehaviour
     }
 
 
-    public void playNote(MidiNote note, float delay, bool isAccompagnement, float pitch, bool isGrowing, float perfectStreak)
+    public void playNote(MidiNote note, float delay, bool isAccompagnement, float pitch, bool isGrowing = false, float perfectStreak = 0)
     {
         StartCoroutine(playNoteCoroutine(note, delay, isAccompagnement, pitch, isGrowing, perfectStreak));
     }

@@ -21,6 +21,8 @@ public class WaitTouchDown : CustomYieldInstruction
 
     bool hasStartedOutsidePlayZone;
 
+    public bool GetIsTouching() => GetIsTouching(button);
+
     public bool GetIsTouching(BRAROTIAButton startbutton)
     {
         if (Input.touchCount == 0)
