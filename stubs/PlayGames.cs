@@ -13,7 +13,7 @@ namespace UnityEngine.SocialPlatforms
     public interface IAchievement
     {
         string id { get; }
-        double percentCompleted { get; }
+        float percentCompleted { get; }
     }
 
     public interface ILocalUser
@@ -89,7 +89,7 @@ namespace GooglePlayGames
 
         public void LoadAchievements(Action<IAchievement[]> callback)
         {
-            IAchievement[] achievements = progressById.Select(p => (IAchievement)new Achievement(p.Key, p.Value)).ToArray();
+            IAchievement[] achievements = progressById.Select(p => (IAchievement)new Achievement(p.Key, (float)p.Value)).ToArray();
             Debug.Log("[PlayGames] LoadAchievements -> " + achievements.Length);
             callback?.Invoke(achievements);
         }
@@ -105,14 +105,14 @@ namespace GooglePlayGames
 
         private class Achievement : IAchievement
         {
-            public Achievement(string id, double percentCompleted)
+            public Achievement(string id, float percentCompleted)
             {
                 this.id = id;
                 this.percentCompleted = percentCompleted;
             }
 
             public string id { get; }
-            public double percentCompleted { get; }
+            public float percentCompleted { get; }
         }
     }
 }
