@@ -72,6 +72,8 @@ namespace GooglePlayGames
             instance = new PlayGamesPlatform();
         }
 
+        internal static void ResetStub() => progressById.Clear();
+
         public static PlayGamesPlatform Activate()
         {
             Debug.Log("[PlayGames] Activate");

@@ -66,7 +66,7 @@ public class MNPopup
     }
 
     /// <summary>The popup on screen, or null.</summary>
-    public static MNPopup Current { get; private set; }
+    public static MNPopup Current { get; internal set; }
 
     public string title { get; }
     public string message { get; }

@@ -48,7 +48,7 @@ namespace UnityEngine
     }
 
     [AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public class HideInInspector : Attribute { }
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)] public class HideInInspector : Attribute { }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public class RequireComponent : Attribute
@@ -64,6 +64,7 @@ namespace UnityEngine
         bool _activeSelf = true;
 
         public Transform transform { get; internal set; }
+        public GameObject gameObject => this;
 
         public GameObject(string name)
         {
@@ -437,6 +438,16 @@ namespace UnityEngine
     }
 }
 
+namespace UnityEngine.Serialization
+{
+    /// <summary>The game imports this namespace; a renamed field's old name is all it holds.</summary>
+    [AttributeUsage(AttributeTargets.Field)]
+    public class FormerlySerializedAs : Attribute
+    {
+        public FormerlySerializedAs(string oldName) { }
+    }
+}
+
 namespace UnityEngine.SceneManagement
 {
     public struct Scene
@@ -561,6 +572,9 @@ namespace UnityEngine
             _timers.Clear();
             Errors.Clear();
             Input.Reset();
+            AdStubs.Reset();
+            GooglePlayGames.PlayGamesPlatform.ResetStub();
+            MNPopup.Current = null;
             (activeScene, building, prefabDepth, frame, time) = (-1, 0, 0, 0, 0);
             Time.timeScale = 1;
             QuitRequested = false;
@@ -791,7 +805,7 @@ namespace UnityEngine
                     return listCopy;
             }
             var type = value.GetType();
-            if (!type.IsSerializable && type.Assembly != typeof(Object).Assembly) return value;
+            if ((type.Attributes & TypeAttributes.Serializable) == 0 && type.Assembly != typeof(Object).Assembly) return value;
             var copy = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(value, null);
             map[value] = copy;
             RemapFields(copy, map);
