@@ -175,8 +175,6 @@ namespace BouncingBallAds
             _currentRewardVideoFailureDelegate = failureDelegate;
             _currentRewardVideoSuccessDelegate = successDelegate;
             _currentRewardVideoStartDelegate = startDelegate;
-            // The counter also goes up in the failure handler before retrying, so each failure
-            // advances it by two.
             _consecutiveCallForRewardVideo++;
             _currentVideoRewardPlacement = placement;
 
@@ -251,7 +249,6 @@ namespace BouncingBallAds
             if (_consecutiveCallForRewardVideo < _AdProviders.Count)
             {
                 Debug.Log("Calmevia going for the next ad manager");
-                _consecutiveCallForRewardVideo++;
                 displayRewardVideoAd(_currentVideoRewardPlacement, _currentRewardVideoSuccessDelegate, _currentRewardVideoFailureDelegate);
             }
             else if(_currentRewardVideoFailureDelegate != null)
