@@ -561,9 +561,14 @@ namespace UnityEngine
             Input.EndFrame();
         }
 
-        /// <summary>Forgets every object, scene, timer and input: a clean engine for the next test.</summary>
+        /// <summary>Forgets every object (each now counts as destroyed), scene, timer and input: a clean engine for the next test.</summary>
         public static void Reset()
         {
+            foreach (var go in objects)
+            {
+                go.destroyed = true;
+                go.components.ForEach(c => c.destroyed = true);
+            }
             objects.Clear();
             coroutines.Clear();
             destroyQueue.Clear();
