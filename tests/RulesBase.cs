@@ -1,0 +1,59 @@
+// Shared by the rule tests: the log lines of a test, reaching private members, and the game started
+// from the host's scenes (offline, so nothing leaves the machine).
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+public abstract class RulesTest : GameTest
+{
+    const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+    readonly List<string> _logs = new List<string>();
+
+    protected RulesTest()
+    {
+        Debug.Logged += OnLog;
+    }
+
+    void OnLog(string line)
+    {
+        lock (_logs) _logs.Add(line);
+    }
+
+    /// <summary>The lines logged so far that contain the text.</summary>
+    protected List<string> Logged(string text)
+    {
+        lock (_logs) return _logs.Where(l => l.Contains(text)).ToList();
+    }
+
+    protected static T Get<T>(object target, string field) => (T)target.GetType().GetField(field, Any).GetValue(target);
+
+    protected static object Call(object target, string method, params object[] args) => target.GetType().GetMethod(method, Any).Invoke(target, args);
+
+    /// <summary>Builds the launch scene offline and runs frames until the game scene is up.</summary>
+    protected static void StartGame()
+    {
+        Application.internetReachability = NetworkReachability.NotReachable;
+        GameScenes.Register();
+        Engine.LoadScene(0);
+        for (var i = 0; i < 600 && UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex != 1; i++) Engine.Frame();
+        Wait(0.5f);
+    }
+
+    protected static Callevel.CallevelEventSender OfflineSender()
+    {
+        Application.internetReachability = NetworkReachability.NotReachable;
+        var go = new GameObject("CallevelEventSender");
+        var sender = go.AddComponent<Callevel.CallevelEventSender>();
+        sender.GamesQuery = go.AddComponent<GamesQuery>();
+        return sender;
+    }
+
+    protected static T Find<T>(string name) => GameObject.Find(name).GetComponent<T>();
+
+    public override void Dispose()
+    {
+        Debug.Logged -= OnLog;
+        base.Dispose();
+    }
+}
