@@ -26,6 +26,15 @@ public abstract class RulesTest : GameTest
         lock (_logs) return _logs.Where(l => l.Contains(text)).ToList();
     }
 
+    /// <summary>Compares floats to a thousandth.</summary>
+    protected static readonly IEqualityComparer<float> Near = new NearComparer();
+
+    class NearComparer : IEqualityComparer<float>
+    {
+        public bool Equals(float a, float b) => Mathf.Abs(a - b) < 1e-3f;
+        public int GetHashCode(float f) => 0;
+    }
+
     protected static T Get<T>(object target, string field) => (T)target.GetType().GetField(field, Any).GetValue(target);
 
     protected static object Call(object target, string method, params object[] args) => target.GetType().GetMethod(method, Any).Invoke(target, args);

@@ -87,7 +87,7 @@ public class RulesPlayTests : RulesTest
             Land(0, 10);
             totals.Add(score.score - start);
         }
-        Assert.Equal(new[] { 1f, 3f, 6f, 10f, 15f, 20f }, totals, new Close());
+        Assert.Equal(new[] { 1f, 3f, 6f, 10f, 15f, 20f }, totals, Near);
         Assert.Equal(6, score.currentComboLevel);
         Assert.Equal(1, beaten);
 
@@ -145,11 +145,5 @@ public class RulesPlayTests : RulesTest
         Assert.True(wait.keepWaiting);
         Engine.Frame();
         Assert.False(wait.keepWaiting);
-    }
-
-    class Close : IEqualityComparer<float>
-    {
-        public bool Equals(float a, float b) => Mathf.Abs(a - b) < 1e-3f;
-        public int GetHashCode(float f) => 0;
     }
 }

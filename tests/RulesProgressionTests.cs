@@ -132,7 +132,7 @@ public class RulesProgressionTests : RulesTest
 
         Assert.Equal(new[] { 2f, 3f, 4f, 5f }, player.Notes.Select(n => n.noteToPlay.time));
         Assert.Equal(0.5f, player.Notes[0].noteToPlay.duration, 4);
-        Assert.Equal(new[] { 2.5f, 2.8f }, player.Notes[0].backgroundNotes.Select(n => n.time), new Tolerance());
+        Assert.Equal(new[] { 2.5f, 2.8f }, player.Notes[0].backgroundNotes.Select(n => n.time), Near);
         Assert.Equal(5.5f, player.Notes[3].backgroundNotes[0].time, 4);
         Assert.Equal(0.2f, player.Notes[3].backgroundNotes[0].duration, 4);
     }
@@ -165,11 +165,5 @@ public class RulesProgressionTests : RulesTest
             previous = next;
         }
         Assert.All(all.Musics, m => Assert.Contains(m, played));
-    }
-
-    class Tolerance : IEqualityComparer<float>
-    {
-        public bool Equals(float a, float b) => Mathf.Abs(a - b) < 1e-3f;
-        public int GetHashCode(float f) => 0;
     }
 }
