@@ -105,6 +105,7 @@ namespace BouncingBallAds
             };
             MoPubManager.onRewardedVideoFailedEvent += delegate (string id)
             {
+                _isRequestingRewardVideo = false;
                 // While the video is cancelled, no failure is reported.
                 if (rewardFinishedWithFailureEvent != null && !_rewardVideoCanceled)
                 {
