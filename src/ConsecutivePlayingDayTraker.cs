@@ -64,11 +64,11 @@ public class ConsecutivePlayingDayTraker
         {
             _storage.consecutiveDays = 0;
         }
-        else if ((now.Date - lastComming.Date).Days != 1)
+        else if ((now.Date - lastComming.Date).Days > 1)
         {
             _storage.consecutiveDays = 0;
         }
-        else
+        else if ((now.Date - lastComming.Date).Days == 1)
         {
             _storage.consecutiveDays += 1;
         }
