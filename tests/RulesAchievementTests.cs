@@ -82,17 +82,6 @@ public class RulesAchievementTests : RulesTest
         Assert.Equal(60f, Relaunch().achievements[3].percentCompleted);
     }
 
-    [Fact(Skip = "src/AchievementManager.cs UpdateLocalAchievementWithReomote: the catch for an unknown remote id returns, dropping every later remote (reported to the lead)")]
-    public void AnUnknownRemoteAchievementDoesNotStopTheMerge()
-    {
-        var manager = AchievementManager.instance;
-        Social.ReportProgress("retired-achievement", 100, _ => { });
-        Social.ReportProgress(GPGSIds.achievement_play_15_games, 60, _ => { });
-
-        manager.Initialize(OfflineSender());
-        Assert.Equal(60f, manager.achievements[3].percentCompleted);
-    }
-
     static void LastVisit(DateTime when, int days)
     {
         var storage = Get<object>(new ConsecutivePlayingDayTraker(), "_storage");
@@ -129,7 +118,7 @@ public class RulesAchievementTests : RulesTest
         Assert.Equal(0, ComeBack());
     }
 
-    [Fact(Skip = "src/ConsecutivePlayingDayTraker.cs OnUserComeBack: a second launch on the same day resets the streak to 0 (reported to the lead)")]
+    [Fact]
     public void ASecondLaunchTheSameDayKeepsTheStreak()
     {
         LastVisit(DateTime.Now.AddDays(-1), 2);

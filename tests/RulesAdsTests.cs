@@ -77,7 +77,7 @@ public class RulesAdsTests : RulesTest
         Assert.Empty(Engine.Errors);
     }
 
-    [Fact(Skip = "src/BouncingBallAds/MoPubAdsManager.cs: onRewardedVideoFailedEvent leaves _isRequestingRewardVideo true, so after one no-fill MoPub never requests a rewarded video again (reported to the lead)")]
+    [Fact]
     public void MoPubRequestsARewardedVideoAgainAfterANoFill()
     {
         StartAds();

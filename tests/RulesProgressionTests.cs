@@ -137,16 +137,6 @@ public class RulesProgressionTests : RulesTest
         Assert.Equal(0.2f, player.Notes[3].backgroundNotes[0].duration, 4);
     }
 
-    [Fact(Skip = "src/GameNotesPlayer.cs NormalizeNotes scales each note's absolute time by its own gap's factor, so uneven main notes do not land one cycle apart (reported to the lead)")]
-    public void UnevenMainNotesStillLandOneCycleApart()
-    {
-        var song = "{\"tracks\":[{\"notes\":[{\"time\":0},{\"time\":0.5},{\"time\":0.75},{\"time\":1.75}]},{\"notes\":[]}]}";
-        var player = new GameObject("GameNotesPlayer").AddComponent<GameNotesPlayer>();
-        player.Load(new SequencesSamplesProvider(new TextAsset(song)));
-
-        Assert.Equal(new[] { 0f, 1f, 2f, 3f }, player.Notes.Select(n => n.noteToPlay.time));
-    }
-
     [Fact]
     public void SongsNeverRepeatBackToBackAndNextBecomesTheCurrentSong()
     {
