@@ -260,8 +260,6 @@ namespace UnityEngine
             return new Vector3(p.x / s.x, p.y / s.y, p.z / s.z);
         }
 
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
         /// <summary>Puts a transform of a derived type (a UI object's RectTransform) in this one's place.</summary>
@@ -339,7 +337,6 @@ namespace UnityEngine
     {
         public Vector2 position { get; set; }
         public TouchPhase phase { get; set; }
-        public int fingerId { get; set; }
     }
 
     /// <summary>The touch and keys of this frame, set by the host.</summary>
