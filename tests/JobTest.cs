@@ -1,0 +1,93 @@
+// Shared by the job tests: the game started from the host's scenes with the backend stand-in on
+// loopback, the host's input driver, the log lines of the test, and a player's perfect steering.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public abstract class JobTest : GameTest
+{
+    static readonly string BackendBase = BackendStub.Start();
+    readonly List<string> _logs = new List<string>();
+    protected readonly HostDriver Host = new HostDriver();
+
+    protected JobTest()
+    {
+        Environment.SetEnvironmentVariable("STUB_WEB_BASE", BackendBase);
+        Debug.Logged += OnLog;
+    }
+
+    // The backend stand-in logs from its own threads.
+    void OnLog(string line)
+    {
+        lock (_logs) _logs.Add(line);
+    }
+
+    protected List<string> Logs
+    {
+        get { lock (_logs) return _logs.ToList(); }
+    }
+
+    protected int Logged(string text) => Logs.Count(l => l.Contains(text));
+
+    protected static string SavePath(string file) => Path.Combine(Application.persistentDataPath, file);
+
+    /// <summary>Builds the launch scene and runs frames until the game scene is up; by default as a player who has done the tutorial.</summary>
+    protected void Launch(bool tutorialDone = true, Action eachFrame = null)
+    {
+        if (tutorialDone) File.WriteAllText(SavePath("tutorial.dat"), "{\"hasPlayedTutorial\":true}");
+        GameScenes.Register();
+        Engine.LoadScene(0);
+        Until(() => SceneManager.GetActiveScene().buildIndex == 1, 5, eachFrame);
+        Wait(0.5f);
+    }
+
+    /// <summary>Runs frames until the condition holds (true) or the game seconds run out (false).</summary>
+    protected static bool Until(Func<bool> condition, float seconds, Action eachFrame = null)
+    {
+        for (var i = 0; i < seconds * 60; i++)
+        {
+            if (condition()) return true;
+            eachFrame?.Invoke();
+            Engine.Frame();
+        }
+        return condition();
+    }
+
+    protected static T Find<T>(string name) => GameObject.Find(name).GetComponent<T>();
+    protected static bool Active(string name) => Engine.Objects.Any(go => go.name == name && go.activeInHierarchy);
+    protected static GameController Game => Find<GameController>("GameController");
+    protected static Transform Ball => Game.playerX.transform;
+
+    /// <summary>A tap on the play button that starts the run once the ball's current bounce ends.</summary>
+    protected void StartRun()
+    {
+        Host.Touch(540);
+        Wait(0.1f);
+        Host.Release();
+        Until(() => Game.GameProgression.gameObject.activeSelf, 2);
+    }
+
+    /// <summary>
+    /// A player's perfect steering (steering is not what these tests check): before each frame the
+    /// ball is put over the centre of the platform it lands on next. Stops early when told to.
+    /// </summary>
+    protected static bool Steer(float seconds, Func<bool> until = null) => Until(until ?? (() => false), seconds, () =>
+    {
+        var next = Game.PlatformSpawner.StandardPlatformPool.InUse()
+            .Where(p => p.transform.position.z > Ball.position.z - 0.4f)
+            .OrderBy(p => p.transform.position.z).FirstOrDefault();
+        if (next != null) Game.playerX.ResetPosition(next.GetComponent<MeshRenderer>().bounds.center.x);
+    });
+
+    /// <summary>Steers the ball far off the platforms, so the next landing misses.</summary>
+    protected static void SteerOff() => Game.playerX.ResetPosition(5);
+
+    public override void Dispose()
+    {
+        Debug.Logged -= OnLog;
+        base.Dispose();
+    }
+}
