@@ -82,6 +82,32 @@ public abstract class JobTest : GameTest
         if (next != null) Game.playerX.ResetPosition(next.GetComponent<MeshRenderer>().bounds.center.x);
     });
 
+    /// <summary>
+    /// The ids of the notes and effects the music player hands to its extension from now on (the
+    /// editor extension plays no clip for the effect ids below 21).
+    /// </summary>
+    protected static List<int> RecordSounds()
+    {
+        var field = typeof(MusicPlayer).GetField("_musicPlayerExtension", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        var recorder = new SoundRecorder { inner = (IMusicPlayerExtension)field.GetValue(MusicPlayer.instance) };
+        field.SetValue(MusicPlayer.instance, recorder);
+        return recorder.ids;
+    }
+
+    class SoundRecorder : IMusicPlayerExtension
+    {
+        public IMusicPlayerExtension inner;
+        public readonly List<int> ids = new List<int>();
+        public void Initialize(MusicPlayer musicPlayer, Action<bool> callback) => inner.Initialize(musicPlayer, callback);
+        public void PlayNote(int noteId, int velocity, int trackId)
+        {
+            ids.Add(noteId);
+            inner.PlayNote(noteId, velocity, trackId);
+        }
+        public void StopNote(int noteId, int velocity, int trackId) => inner.StopNote(noteId, velocity, trackId);
+        public void FullStop() => inner.FullStop();
+    }
+
     /// <summary>Steers the ball far off the platforms, so the next landing misses.</summary>
     protected static void SteerOff() => Game.playerX.ResetPosition(5);
 

@@ -149,9 +149,12 @@ public class JobTests : JobTest
         var song = Game.AllMusic.CurrentMusic;
         var sky = Game.GameCameraController.Camera.GetComponent<Skybox>().material;
         Assert.Equal(song.skin.TopGradientColor, sky.GetColor("_TopColor"));
+        var sounds = RecordSounds();
         StartRun();
         Assert.True(Steer(12, () => Host.Show().Contains("\"SPEED 1\"")));
+        Assert.DoesNotContain(6, sounds);
         Assert.True(Steer(4, () => Game.GameProgression.SpeedLevelIndex == 1));
+        Assert.Contains(6, sounds); // the transition sound
         var next = Game.AllMusic.CurrentMusic;
         Assert.NotSame(song, next);
         Assert.Same(next.skin, Game.WorldSkinner.GetCurrentSkin());
@@ -384,13 +387,16 @@ public class JobTests : JobTest
         Launch();
         Wait(1);
         Assert.Equal(0, Logged("[Audio] PlayOneShot"));
+        var sounds = RecordSounds();
         StartRun();
         Steer(3);
         var played = Logged("[Audio] PlayOneShot");
         Assert.InRange(played, 4, 12);
+        Assert.Contains(3, sounds); // perfect
         Host.Execute("offline");
         SteerOff();
         Assert.True(Until(() => Active("RestartMenu"), 3));
+        Assert.Contains(7, sounds); // death
         Host.Click("RestartButton");
 
         var volume = Find<Image>("VolumeButton");
