@@ -45,16 +45,22 @@ public static class MoPub
     public static void requestRewardedVideo(string adUnitId)
     {
         UnityEngine.Debug.Log("[MoPub] requestRewardedVideo " + adUnitId);
+        Load(adUnitId, rewardedLoaded, "onRewardedVideo", MoPubManager.RewardedVideoLoaded, MoPubManager.RewardedVideoFailed);
+    }
+
+    /// <summary>The request fills (the ad is kept as loaded) or fails a second of game time later.</summary>
+    private static void Load(string adUnitId, HashSet<string> loaded, string events, Action<string> onLoaded, Action<string> onFailed)
+    {
         UnityEngine.Engine.After(LoadTime, () =>
         {
             if (AdStubs.Fills("mopub"))
             {
-                rewardedLoaded.Add(adUnitId);
-                MoPubManager.Raise("onRewardedVideoLoaded", adUnitId, MoPubManager.RewardedVideoLoaded);
+                loaded.Add(adUnitId);
+                MoPubManager.Raise(events + "Loaded", adUnitId, onLoaded);
             }
             else
             {
-                MoPubManager.Raise("onRewardedVideoFailed", adUnitId, MoPubManager.RewardedVideoFailed);
+                MoPubManager.Raise(events + "Failed", adUnitId, onFailed);
             }
         });
     }
@@ -86,18 +92,7 @@ public static class MoPub
     public static void requestInterstitialAd(string adUnitId, string keywords)
     {
         UnityEngine.Debug.Log("[MoPub] requestInterstitialAd " + adUnitId);
-        UnityEngine.Engine.After(LoadTime, () =>
-        {
-            if (AdStubs.Fills("mopub"))
-            {
-                interstitialLoaded.Add(adUnitId);
-                MoPubManager.Raise("onInterstitialLoaded", adUnitId, MoPubManager.InterstitialLoaded);
-            }
-            else
-            {
-                MoPubManager.Raise("onInterstitialFailed", adUnitId, MoPubManager.InterstitialFailed);
-            }
-        });
+        Load(adUnitId, interstitialLoaded, "onInterstitial", MoPubManager.InterstitialLoaded, MoPubManager.InterstitialFailed);
     }
 
     public static void showInterstitialAd(string adUnitId)
