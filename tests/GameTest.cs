@@ -31,5 +31,10 @@ public abstract class GameTest : IDisposable
         for (var i = 0; i < Mathf.RoundToInt(seconds * 60); i++) Engine.Frame();
     }
 
-    public virtual void Dispose() => Engine.Reset();
+    public virtual void Dispose()
+    {
+        var errors = Engine.Errors.ToArray();
+        Engine.Reset();
+        Assert.Empty(errors);
+    }
 }
