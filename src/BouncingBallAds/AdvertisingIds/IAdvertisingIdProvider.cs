@@ -1,12 +1,10 @@
 namespace BouncingBallAds.AdvertisingIds
 {
     /// <summary>
-    /// Gives the device's advertising id (null while not known yet) and whether tracking is on.
+    /// Gives the device's advertising id (null while not known yet).
     /// </summary>
     public interface IAdvertisingIdProvider
     {
         string GetAdvertisingId();
-
-        bool IsTrackingEnabled();
     }
 }
