@@ -1,5 +1,5 @@
 // Shared by the job tests: the game started from the host's scenes with the backend stand-in on
-// loopback, the host's input driver, the log lines of the test, and a player's perfect steering.
+// loopback, the host's input driver, and a player's perfect steering.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,24 +10,11 @@ using UnityEngine.SceneManagement;
 public abstract class JobTest : GameTest
 {
     static readonly string BackendBase = BackendStub.Start();
-    readonly List<string> _logs = new List<string>();
     protected readonly HostDriver Host = new HostDriver();
 
     protected JobTest()
     {
         Environment.SetEnvironmentVariable("STUB_WEB_BASE", BackendBase);
-        Debug.Logged += OnLog;
-    }
-
-    // The backend stand-in logs from its own threads.
-    void OnLog(string line)
-    {
-        lock (_logs) _logs.Add(line);
-    }
-
-    protected List<string> Logs
-    {
-        get { lock (_logs) return _logs.ToList(); }
     }
 
     protected int Logged(string text) => Logs.Count(l => l.Contains(text));
@@ -56,7 +43,6 @@ public abstract class JobTest : GameTest
         return condition();
     }
 
-    protected static T Find<T>(string name) => GameObject.Find(name).GetComponent<T>();
     protected static bool Active(string name) => Engine.Objects.Any(go => go.name == name && go.activeInHierarchy);
     protected static GameController Game => Find<GameController>("GameController");
     protected static Transform Ball => Game.playerX.transform;
@@ -110,10 +96,4 @@ public abstract class JobTest : GameTest
 
     /// <summary>Steers the ball far off the platforms, so the next landing misses.</summary>
     protected static void SteerOff() => Game.playerX.ResetPosition(5);
-
-    public override void Dispose()
-    {
-        Debug.Logged -= OnLog;
-        base.Dispose();
-    }
 }

@@ -1,4 +1,4 @@
-// Shared by the rule tests: the log lines of a test, reaching private members, and the game started
+// Shared by the rule tests: finding log lines, reaching private members, and the game started
 // from the host's scenes (offline, so nothing leaves the machine).
 using System.Collections.Generic;
 using System.Linq;
@@ -8,23 +8,9 @@ using UnityEngine;
 public abstract class RulesTest : GameTest
 {
     const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
-    readonly List<string> _logs = new List<string>();
-
-    protected RulesTest()
-    {
-        Debug.Logged += OnLog;
-    }
-
-    void OnLog(string line)
-    {
-        lock (_logs) _logs.Add(line);
-    }
 
     /// <summary>The lines logged so far that contain the text.</summary>
-    protected List<string> Logged(string text)
-    {
-        lock (_logs) return _logs.Where(l => l.Contains(text)).ToList();
-    }
+    protected List<string> Logged(string text) => Logs.Where(l => l.Contains(text)).ToList();
 
     /// <summary>Compares floats to a thousandth.</summary>
     protected static readonly IEqualityComparer<float> Near = new NearComparer();
@@ -56,13 +42,5 @@ public abstract class RulesTest : GameTest
         var sender = go.AddComponent<Callevel.CallevelEventSender>();
         sender.GamesQuery = go.AddComponent<GamesQuery>();
         return sender;
-    }
-
-    protected static T Find<T>(string name) => GameObject.Find(name).GetComponent<T>();
-
-    public override void Dispose()
-    {
-        Debug.Logged -= OnLog;
-        base.Dispose();
     }
 }
