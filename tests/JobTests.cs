@@ -197,11 +197,12 @@ public class JobTests : JobTest
     [Fact]
     public void Job06_AFailedVideoSaysSoAndRestartsTheCountdownAndGivingUpEndsTheRun()
     {
-        AdStubs.NoFill.UnionWith(new[] { "vungle", "unity", "applovin", "mopub", "admob" });
         Launch();
         PlayAndDie(4);
+        Host.Execute("offline");
         Host.Click("WatchVideoButton");
         Assert.True(Until(() => MNPopup.Current?.message == "No videos available,\nplease try again.", 15));
+        Assert.Equal(1, Logged("[MNPopup] No internet connection"));
         Assert.False(Active("LoadingScreen"));
         var paused = Progress();
         Wait(0.5f);

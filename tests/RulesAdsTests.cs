@@ -17,11 +17,13 @@ public class RulesAdsTests : RulesTest
     AdManager ads;
     int ok, failed;
 
-    /// <summary>Offline (no config fetch), with every placement going to vungle, unity, applovin.</summary>
+    /// <summary>Created offline with its fetch loop stopped (no config fetch), then online so that ads fill, with every placement going to vungle, unity, applovin.</summary>
     void StartAds()
     {
         Application.internetReachability = NetworkReachability.NotReachable;
         mediation = new GameObject("ObdeRexManager").AddComponent<ObdeRexManager>();
+        mediation.StopAllCoroutines();
+        Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         ads = mediation.GetComponent<AdManager>();
         var advertisers = "[{\"advertiser_id\":\"vungle\",\"interstitial_timeout\":2,\"rewarded_timeout\":2},{\"advertiser_id\":\"unity\"},{\"advertiser_id\":\"applovin\",\"interstitial_timeout\":2,\"rewarded_timeout\":2}]";
         mediation.currentConfig = JsonUtility.FromJson<ObdeRexConfig>("{\"mediation_id\":\"m\",\"placements\":[" +

@@ -1,5 +1,5 @@
 // Stand-in switch shared by the ad network stand-ins (Unity Ads, AppLovin, Vungle, MoPub, AdMob): not part of any SDK.
-// Tests can make a network answer every request with no fill, and clear the networks' state between runs.
+// No network fills while the device is offline; tests can also make a network answer every request with no fill, and clear the networks' state between runs.
 using System.Collections.Generic;
 
 public static class AdStubs
@@ -9,7 +9,7 @@ public static class AdStubs
     /// </summary>
     public static readonly HashSet<string> NoFill = new HashSet<string>();
 
-    internal static bool Fills(string network) => !NoFill.Contains(network);
+    internal static bool Fills(string network) => !NoFill.Contains(network) && UnityEngine.Application.internetReachability != UnityEngine.NetworkReachability.NotReachable;
 
     /// <summary>Forgets the switch, every loaded ad and every listener the game registered with the SDKs.</summary>
     public static void Reset()
