@@ -97,9 +97,13 @@ public class AchievementManager
             {
                 Social.LoadAchievements(achievemeents =>
                 {
-                    // On an empty or null remote list this returns before the callback, so the
-                    // caller is not notified in that case.
-                    if (achievemeents == null || achievemeents.Length == 0) return;
+                    // An empty or null remote list has nothing to merge, but the caller is still
+                    // notified.
+                    if (achievemeents == null || achievemeents.Length == 0)
+                    {
+                        if (callback != null) callback();
+                        return;
+                    }
 
 					// Merge errors are recorded and swallowed so that a bad remote entry does not
 					// crash start-up; the callback still runs.
@@ -261,7 +265,7 @@ public class AchievementManager
 
         // Analytics events go out only for achievements first completed in this game.
         this.endGameNewAchivements.ForEach(c => {
-            callevelEventSender.SendAchievementCompletedEvent(c.id);
+            callevelEventSender?.SendAchievementCompletedEvent(c.id);
         });
 
         // Listeners get every achievement still marked new, including ones from earlier games, not
@@ -289,7 +293,7 @@ public class AchievementManager
             });
         }
 
-        callevelEventSender.SendAchievementCompletedEvent(achievement.id);
+        callevelEventSender?.SendAchievementCompletedEvent(achievement.id);
         this.SaveLocally();
         if (this.onNewArchivementCompletedUpdatedDelegate != null) this.onNewArchivementCompletedUpdatedDelegate(this.achievements.Where(c => c.isNew).ToArray());
     }
@@ -318,14 +322,14 @@ public class AchievementManager
             var candidateId = Achievement.RemapAndroidIdToCrossPlatformId(remote.id);
 			Achievement local;
 
-			// First throws when no id matches; that ends the whole merge, so later remotes are
-			// skipped and nothing is saved.
+			// First throws when no id matches; that remote is recorded and skipped, and the merge
+			// goes on with the others.
 			try{
 				local = this.achievements.First(c => c.id.Equals(candidateId));
 			}catch (Exception e){
 
 				Crashlytics.RecordCustomException ("UpdateLocalAchievementWithReomote", "non matching local achievement for: "+remote.id, e.StackTrace);
-				return;
+				continue;
 			}
             if (local == null) continue;
 

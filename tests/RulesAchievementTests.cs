@@ -74,12 +74,29 @@ public class RulesAchievementTests : RulesTest
     {
         var manager = AchievementManager.instance;
         manager.achievements[1].percentCompleted = 50;
+        // An id this game does not know is skipped; the merge goes on with the others.
+        Social.ReportProgress("achievement_of_another_game", 100, _ => { });
         Social.ReportProgress(GPGSIds.achievement_play_15_games, 60, _ => { });
         Social.ReportProgress(GPGSIds.achievement_score_200_points_in_a_game, 20, _ => { });
 
-        manager.Initialize(OfflineSender());
+        var initialized = false;
+        manager.Initialize(OfflineSender(), () => initialized = true);
+        Assert.True(initialized);
         Assert.Equal(new[] { 50f, 60f }, Percents(manager, 1, 3));
         Assert.Equal(60f, Relaunch().achievements[3].percentCompleted);
+    }
+
+    [Fact]
+    public void ANewPlayerWithoutRemoteProgressIsInitializedAndAchievementsCompleteWithoutAnEventSender()
+    {
+        var manager = AchievementManager.instance;
+        var initialized = false;
+        manager.Initialize(callback: () => initialized = true);
+        Assert.True(initialized);
+
+        manager.OnNoAdsBought();
+        Assert.Equal(new[] { Ids[0] }, Play(manager, 60, 0, 0, 0, false, null).Select(a => a.id));
+        Assert.True(manager.achievements[7].completed);
     }
 
     static void LastVisit(DateTime when, int days)
