@@ -29,8 +29,8 @@ public class AllMusic : MonoBehaviour
         {
             GenerateRandomList();
             // After a reshuffle, skip the first song if it is the one just played, avoiding a
-            // back-to-back repeat.
-            if (_randomList[_currentIndex] == current)
+            // back-to-back repeat, unless it is the only song.
+            if (_randomList.Length > 1 && _randomList[_currentIndex] == current)
             {
                 _currentIndex++;
             }

@@ -116,6 +116,9 @@ public class GameNotesPlayer : MonoBehaviour
 		//We build cycle parts with the notes, and normalize per part
 		//We don't have to normalize the last note (since there no more transition note) and characterNote is already in [0;1]
 		float curveFactor = 0;
+		// Where the current main note lands before the offset: the first note's time scaled by the
+		// first gap's factor, then one cycle after the previous note.
+		float normalizedTime = 0;
 
 		for (int i = 0; i < notes.Length - 1; i++)
 		{
@@ -124,37 +127,41 @@ public class GameNotesPlayer : MonoBehaviour
 
 			//Current position note
 			var note = currentPositionNote.noteToPlay;
+			var noteTime = note.time;
 
 			var timeWindow = nextPositionNote.noteToPlay.time - note.time;
 
 			// Each gap between consecutive notes is stretched to one cycle: a gap of 0.25 with a
 			// cycle of 1 gives a factor of 4.
 			curveFactor = cycleDuration / timeWindow;
+			if (i == 0) normalizedTime = note.time * curveFactor;
 
 			note.duration *= curveFactor;
-			// Scaling uses the note's own absolute time, so the result depends on the note's
-			// position as well as on the local gap.
-			note.time = note.time * curveFactor + startOffset;
+			note.time = normalizedTime + startOffset;
 
+			// Background notes keep their offset from the main note, stretched by the same factor.
 			foreach (var midiNote in currentPositionNote.backgroundNotes)
 			{
 				midiNote.duration *= curveFactor;
-				midiNote.time = midiNote.time * curveFactor + startOffset;
+				midiNote.time = (midiNote.time - noteTime) * curveFactor + note.time;
 			}
+			normalizedTime += cycleDuration;
 		}
 
 		//Last note
 		var lastPositionNote = notes[notes.Length - 1];
 
 		var lastNote = lastPositionNote.noteToPlay;
+		var lastNoteTime = lastNote.time;
 		// The last note reuses the factor of the previous gap because it has no following note to
 		// measure against.
-		lastNote.time = lastNote.time * curveFactor + startOffset;
+		lastNote.duration *= curveFactor;
+		lastNote.time = normalizedTime + startOffset;
 
 		foreach (var midiNote in lastPositionNote.backgroundNotes)
 		{
 			midiNote.duration *= curveFactor;
-			midiNote.time = midiNote.time * curveFactor + startOffset;
+			midiNote.time = (midiNote.time - lastNoteTime) * curveFactor + lastNote.time;
 		}
 	}
 }

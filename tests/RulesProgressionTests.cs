@@ -135,6 +135,12 @@ public class RulesProgressionTests : RulesTest
         Assert.Equal(new[] { 2.5f, 2.8f }, player.Notes[0].backgroundNotes.Select(n => n.time), Near);
         Assert.Equal(5.5f, player.Notes[3].backgroundNotes[0].time, 4);
         Assert.Equal(0.2f, player.Notes[3].backgroundNotes[0].duration, 4);
+
+        // Uneven gaps: each main note still comes one cycle after the last, its background notes in between.
+        player.Load(new SequencesSamplesProvider(new TextAsset("{\"tracks\":[{\"notes\":[{\"time\":0},{\"time\":0.5},{\"time\":0.75},{\"time\":1.75}]}," +
+            "{\"notes\":[]},{\"notes\":[{\"time\":0.625}]}]}")));
+        Assert.Equal(new[] { 0f, 1f, 2f, 3f }, player.Notes.Select(n => n.noteToPlay.time));
+        Assert.Equal(1.5f, player.Notes[1].backgroundNotes[0].time, 4);
     }
 
     [Fact]
@@ -155,5 +161,10 @@ public class RulesProgressionTests : RulesTest
             previous = next;
         }
         Assert.All(all.Musics, m => Assert.Contains(m, played));
+
+        // A single song follows itself.
+        all.Musics = new[] { played[0] };
+        all.GenerateRandomList();
+        Assert.Same(played[0], all.Next());
     }
 }
