@@ -54,13 +54,20 @@ public class ObdeRexQuery : MonoBehaviour
 
     string jsonBody = JsonUtility.ToJson(request);
 
-    // A response body that is not valid JSON makes FromJson throw inside the coroutine, and the
-    // callback is never invoked.
+    // A response body that is not valid JSON counts as a failed request: the default config.
     postQuery(configAPIURLProd, jsonBody, rq => { rq.SetRequestHeader("X-Env", "prod"); }, result =>
     {
       if (result.isSuccess)
       {
-        ObdeRexConfig config = JsonUtility.FromJson<ObdeRexConfig>(result.responseString);
+        ObdeRexConfig config;
+        try
+        {
+          config = JsonUtility.FromJson<ObdeRexConfig>(result.responseString);
+        }
+        catch (ArgumentException)
+        {
+          config = ObdeRexConfig.getDefaultConfig();
+        }
         callback(config);
       }
       else
