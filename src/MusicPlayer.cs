@@ -131,10 +131,7 @@ public class MusicPlayer : MonoBehaviour
 
         var velocity = Mathf.RoundToInt(note.velocity * 127);
 
-        if (isAccompagnement)
-        {
-            _musicPlayerExtension.PlayNote(note.midi, velocity, isAccompagnement ? 1 : 0);
-        }
+        _musicPlayerExtension.PlayNote(note.midi, velocity, isAccompagnement ? 1 : 0);
         
         hasPlayedNoteEvent?.Invoke(note.midi);
 

@@ -394,6 +394,7 @@ public class JobTests : JobTest
         var played = Logged("[Audio] PlayOneShot");
         Assert.InRange(played, 4, 12);
         Assert.Contains(3, sounds); // perfect
+        Assert.Contains(76, sounds); // the melody: a main note of either song
         Host.Execute("offline");
         SteerOff();
         Assert.True(Until(() => Active("RestartMenu"), 3));
