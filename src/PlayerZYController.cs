@@ -138,9 +138,8 @@ public class PlayerZYController : MonoBehaviour
             if(targetEndJump >= 0)
             {
                 targetEndTimer = Mathf.CeilToInt(_JumpTimer) + targetEndJump;
-                // Zeroing keeps the target from being recomputed each frame, since 0 is still not
-                // negative.
-                targetEndJump = 0;
+                // Cleared so the target is computed once, not again each frame without the delay.
+                targetEndJump = -1;
             }
             _JumpTimer += Time.deltaTime;
 

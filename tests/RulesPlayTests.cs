@@ -123,6 +123,19 @@ public class RulesPlayTests : RulesTest
     }
 
     [Fact]
+    public void TheStartMenuBounceEndsAtTheNextWholeCycleAfterTheAskedDelay()
+    {
+        StartGame();
+        var ended = false;
+        var left = Find<GameController>("GameController").playerZY.EndJumpRoutine(1, () => ended = true);
+        Assert.InRange(left, 1, 2);
+        Wait(left - 0.1f);
+        Assert.False(ended);
+        Wait(0.2f);
+        Assert.True(ended);
+    }
+
+    [Fact]
     public void TheStartWaitsForATouchHeldFromThePlayButtonAndIgnoresOneBegunElsewhere()
     {
         var button = new GameObject("PlayButton").AddComponent<BRAROTIAButton>();
