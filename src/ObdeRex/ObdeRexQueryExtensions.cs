@@ -5,11 +5,16 @@ namespace ObdeRex
   public static class ObdeRexQueryExtensions
   {
     /// <summary>
-    /// Always returns the Android extension, so in the editor the Java calls have nothing to reach.
+    /// The Android extension on an Android device; elsewhere (the editor, iOS) the placeholder
+    /// values, since there is no Java side to reach.
     /// </summary>
     public static IObdeRexQueryExtension CreateExtension()
     {
+#if UNITY_ANDROID && !UNITY_EDITOR
       return new ObdeRexQueryExtensionAndroid();
+#else
+      return new ObdeRexQueryExtensionEditor();
+#endif
     }
   }
 }

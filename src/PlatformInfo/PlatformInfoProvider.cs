@@ -15,13 +15,18 @@ namespace PlatformInfo
     #region Static methods
 
     /// <summary>
-    /// Always returns the Android provider. The Unity provider is never chosen here.
+    /// The Android provider on an Android device; elsewhere (the editor, iOS) the Unity provider,
+    /// which needs no Java side.
     /// </summary>
     public class PlatformInfoProviders
     {
         public static IPlatformInfoProvider CreatePlatformInfoProvider()
         {
+#if UNITY_ANDROID && !UNITY_EDITOR
             return new PlatformInfoProviderAndroid();
+#else
+            return new PlatformInfoProviderUnity();
+#endif
         }
     }
 

@@ -10,7 +10,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.InteropServices;
 
 namespace UnityEngine
 {
@@ -127,8 +126,6 @@ namespace UnityEngine
             ["SoundExtractorManager$Instance"] = typeof(SoundExtractorManagerInstance),
             ["SoundSystemLauncherUtils"] = typeof(SoundSystemLauncherUtils),
             ["RatingUtils"] = typeof(RatingUtils),
-            ["QueryExtension"] = typeof(DeviceInfo),
-            ["PlatformInfoProvider"] = typeof(DeviceInfo),
         };
 
         internal static Type Find(string className)
@@ -204,13 +201,6 @@ namespace UnityEngine
         public static class RatingUtils
         {
             public static void askReview(Activity activity) => Debug.Log("[Java] RatingUtils.askReview: the store's review dialog is shown");
-        }
-
-        /// <summary>This machine's OS; its brand is "generic", as Android reports for a device of no maker.</summary>
-        public static class DeviceInfo
-        {
-            public static string getOsVersion() => RuntimeInformation.OSDescription;
-            public static string getDeviceBrand() => "generic";
         }
     }
 }
