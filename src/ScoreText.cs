@@ -49,6 +49,8 @@ public class ScoreText : MonoBehaviour
     }
 
     private void OnEnable() {
+        // The first poll runs at once, which can be before Start.
+        _scoreText = GetComponent<Text>();
         _syncJob = this.StartCoroutine(SyncScoreWithManagerJob());
     }
 
