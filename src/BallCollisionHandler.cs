@@ -78,18 +78,17 @@ public class BallCollisionHandler : MonoBehaviour
         if (platformSpawner.CheckPointDataObject != null)
         {
             GameObject checkpointPlatform = platformSpawner.CheckPointDataObject.CheckPoint;
-            // The particles play before the hit test, even if the checkpoint is inactive or
-            // missed.
-            foreach (ParticleSystem p in checkpointPlatform.GetComponent<CheckpointPlatformManager>().onHitParticles)
-            {
-                p.Play();
-            }
             if (checkpointPlatform.activeSelf)
             {
                 MeshRenderer meshRenderer = checkpointPlatform.GetComponent<MeshRenderer>();
                 // The checkpoint tests only z, and a hit always scores 1.0 with the flag true.
                 if (meshRenderer.bounds.min.z < playerCenter.z && meshRenderer.bounds.max.z > playerCenter.z)
                 {
+                    // The hit particles play only when the checkpoint is hit.
+                    foreach (ParticleSystem p in checkpointPlatform.GetComponent<CheckpointPlatformManager>().onHitParticles)
+                    {
+                        p.Play();
+                    }
                     OnJumpSuccess(checkpointPlatform, 1.0f, true);
                     return;
                 }

@@ -70,11 +70,13 @@ public class ParticleHandler : MonoBehaviour
         };
 
         // Skins flagged conserveColors keep their own particle colors, so world color changes are
-        // ignored.
+        // only remembered for the next skin.
         worldSkinner.OnCurrentSkinChanged += (newSkin) => 
         {
             if(!ballSkinHolder.currentSkin.conserveColors)
                 ApplyColorToParticles(newSkin.ParticlesGradientColor);
+            else
+                _CurrentColor = newSkin.ParticlesGradientColor;
         };
 
         collisionHandler.OnJumpFailed += () =>

@@ -247,16 +247,16 @@ public class PlatformOscillator : MonoBehaviour
                         prevMouvement = mouvement;
                         mouvement = MouvementKind.Stop;
                         timeTarget = stillOnEdgeDuration;
-                        // During a pause start and target equal the current x, so the platform
+                        // During a pause start and target equal the x just reached, so the platform
                         // stays still.
-                        movementTarget = transform.position.x;
+                        movementTarget = newX;
                         xStart = movementTarget;
                         break;
                     case MouvementKind.Rigth:
                         prevMouvement = mouvement;
                         mouvement = MouvementKind.Stop;
                         timeTarget = stillOnEdgeDuration;
-                        movementTarget = transform.position.x;
+                        movementTarget = newX;
                         xStart = movementTarget;
                         break;
                     case MouvementKind.Stop:

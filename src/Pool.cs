@@ -90,8 +90,11 @@ public class Pool<T>
                 cleanUp(c);
             });
         }
-        _available.AddRange(_inUse);
-        _inUse.Clear();
+        lock (_available)
+        {
+            _available.AddRange(_inUse);
+            _inUse.Clear();
+        }
     }
 
 

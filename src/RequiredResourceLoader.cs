@@ -64,6 +64,7 @@ public class RequiredResourceLoader
 			// Progress is read after the wait, so the label shows it on the next pass. The value
 			// is assumed to be 0 to 1 to fit the percent format.
 			progress = progressJava.Call<float>("getProgressPercent");
+			progressJava.Dispose();
 		}
 
 		// Short extra pause after init, before the caller goes on.

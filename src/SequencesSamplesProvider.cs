@@ -80,6 +80,6 @@ public class SequencesSamplesProvider
 
         _sampleSequence = notes.ToArray();
 
-        return notes.ToArray();
+        return _sampleSequence;
     }
 }

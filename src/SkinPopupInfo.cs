@@ -35,6 +35,7 @@ public class SkinPopupInfo : MonoBehaviour {
         }
         else
         {
+            skinImage.material.SetFloat("_Progress", 0);
             achievementProgress.enabled = false;
             achievementDescription.enabled = false;
         }

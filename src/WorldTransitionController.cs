@@ -122,9 +122,8 @@ public class WorldTransitionController : MonoBehaviour
             // world change.
             IsTransiting = true;
 
-            // Subscribes before waiting so the checkpoint landing is not missed. The flag tracks
-            // only the latest landing, so a later non-checkpoint landing could clear it before it
-            // is polled.
+            // Subscribes before waiting so the checkpoint landing is not missed. The observer stops
+            // at the checkpoint landing, so the flag stays set until it is polled.
             CheckpointObserver checkpointObserver = new CheckpointObserver(BallCollisionHandler);
             checkpointObserver.StartObserving();
 
@@ -255,8 +254,7 @@ public class WorldTransitionController : MonoBehaviour
 
 
     /// <summary>
-    /// Keeps observing after the checkpoint is reached; the subscription is removed only by the
-    /// finalizer.
+    /// Stops observing once the checkpoint is reached.
     /// </summary>
     private class CheckpointObserver
     {
@@ -278,6 +276,7 @@ public class WorldTransitionController : MonoBehaviour
         private void OnBallJump(GameObject platform, float precision, bool isCheckpoint)
         {
             IsCheckpointReached = isCheckpoint;
+            if (isCheckpoint) BallCollisionHandler.OnJumpSuccess -= OnBallJump;
         }
 
         ~CheckpointObserver()
