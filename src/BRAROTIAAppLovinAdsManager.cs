@@ -325,8 +325,10 @@ public class BRAROTIAAppLovinAdsManager : BRAROTIAAdvertiserManager
 
 	public string applovinAdsPlacementForMediationPlacementId(string placementId)
 	{
-		// The dictionary indexer throws on an unknown key instead of returning null.
-		return AdsConstant.AppLovinPlacement[placementId];
+		// Null for a placement with no AppLovin id.
+		string applovinPlacementId;
+		AdsConstant.AppLovinPlacement.TryGetValue(placementId, out applovinPlacementId);
+		return applovinPlacementId;
 	}
 	
 	public override string mediationPlacementIdForPlacementId(string placementId)

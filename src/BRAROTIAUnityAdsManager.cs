@@ -25,8 +25,7 @@ public class BRAROTIAUnityAdsManager : BRAROTIAAdvertiserManager
 
   public override void prepareInterstitialAd(string mediationPlacementId, float timeout, System.Action<BRAROTIAAdvertiserCompletionStatus> completionAction)
   {
-    // The dictionary indexer throws KeyNotFoundException for an unmapped id rather than returning
-    // null, so the null branch runs only when the map holds a null value.
+    // Null for a mediation id with no Unity Ads placement.
     string unityPlacementId = unityAdsPlacementForMediationPlacementId(mediationPlacementId);
 
     if (unityPlacementId == null)
@@ -196,7 +195,9 @@ public class BRAROTIAUnityAdsManager : BRAROTIAAdvertiserManager
 
   public string unityAdsPlacementForMediationPlacementId(string placementId)
   {
-    return AdsConstant.UnityAdsPlacements[placementId];
+    string unityPlacementId;
+    AdsConstant.UnityAdsPlacements.TryGetValue(placementId, out unityPlacementId);
+    return unityPlacementId;
   }
 
   public override string mediationPlacementIdForPlacementId(string placementId)

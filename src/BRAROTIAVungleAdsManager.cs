@@ -248,7 +248,7 @@ public class BRAROTIAVungleAdsManager : BRAROTIAAdvertiserManager {
         } else {
             // The SDK no longer has the ad, so the Loaded flag is dropped to force a reload next
             // time.
-            if(vunglePlacementsLoadingStates [vunglePlacementId] == VunglePlacementLoadingState.Loaded) {
+            if(vunglePlacementId != null && vunglePlacementsLoadingStates [vunglePlacementId] == VunglePlacementLoadingState.Loaded) {
                 vunglePlacementsLoadingStates [vunglePlacementId] = VunglePlacementLoadingState.NotLoaded;
             }
         }
@@ -302,11 +302,12 @@ public class BRAROTIAVungleAdsManager : BRAROTIAAdvertiserManager {
     }
 
     /// <summary>
-    /// Looks up the mediation id to Vungle id table. The indexer throws for a key that is not in
-    /// the table.
+    /// Looks up the mediation id to Vungle id table: null for a key that is not in the table.
     /// </summary>
     public string vunglePlacementForMopubPlacementId(string placementId) {
-        return AdsConstant.VunglePlacement [placementId];
+        string vunglePlacementId;
+        AdsConstant.VunglePlacement.TryGetValue(placementId, out vunglePlacementId);
+        return vunglePlacementId;
     }
 
     /// <summary>

@@ -4,8 +4,8 @@ public class ObdeRexConstants
     #region Mediation Placements
 
     /// <summary>
-    /// Mediation placement keys. These must match the keys of AdsConstant.AppLovinPlacement, or the
-    /// lookup throws.
+    /// Mediation placement keys. These must match the keys of AdsConstant.AppLovinPlacement, or
+    /// AppLovin finds no placement for them.
     /// </summary>
     public static readonly string[] AllMediationPlacements =
     {

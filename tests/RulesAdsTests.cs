@@ -1,6 +1,7 @@
 // Rules of the ad layer: the mediation waterfall in config order with MoPub behind it, the rewarded
 // rotation between MoPub and AdMob with a single failure when nothing fills, Vungle's doubling
 // back-off after timeouts, MoPub's single interstitial retry, and the banner's refresh.
+using System.Linq;
 using System.Reflection;
 using BouncingBallAds;
 using UnityEngine;
@@ -77,6 +78,21 @@ public class RulesAdsTests : RulesTest
         Assert.Equal((3, 1), (ok, failed));
         Assert.Equal(4, Logged("[Vungle] loadAd").Count);
         Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void EachAdvertiserFailsAPlacementItHasNoIdFor()
+    {
+        StartAds();
+        var results = new System.Collections.Generic.List<BRAROTIAAdvertiserManager.BRAROTIAAdvertiserCompletionStatus>();
+        foreach (var network in mediation.allAdvertiserManagers)
+        {
+            network.prepareInterstitialAd(AdsConstant.BannerPlacement, 1, results.Add);
+            network.displayRewardVideoAd(AdsConstant.BannerPlacement, 1, null, null, null, results.Add);
+            Assert.False(network.isReadyToDisplayInterstitial(AdsConstant.BannerPlacement));
+            network.displayInterstitial(AdsConstant.BannerPlacement);
+        }
+        Assert.Equal(Enumerable.Repeat(BRAROTIAAdvertiserManager.BRAROTIAAdvertiserCompletionStatus.fail, 6), results);
     }
 
     [Fact]
