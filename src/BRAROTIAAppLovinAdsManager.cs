@@ -64,6 +64,7 @@ public class BRAROTIAAppLovinAdsManager : BRAROTIAAdvertiserManager
 	private RewardAdFinishedWithSuccessDelegate rewardedSuccesDelegate;
 	private RewardAdFinishedWithFailureDelegate rewardedFailureDelegate;
 	private RewardAdStartDelegate rewardedStartDelegate;
+	private bool rewardedVideoApproved;
 
 
 	/// <summary>
@@ -199,6 +200,7 @@ public class BRAROTIAAppLovinAdsManager : BRAROTIAAdvertiserManager
 		rewardedSuccesDelegate = successDelegate;
 		rewardedFailureDelegate = failureDelegate;
 		rewardedStartDelegate = startDelegate;
+		rewardedVideoApproved = false;
 		rewardedVideoLoadingRoutine = StartCoroutine(rewardVideoTimeoutCheckRoutine(timeout));
 		rewardedVideoDisplayCompletionAction = completionAction;
 		currentRewardedPlacement = placementId; 
@@ -310,16 +312,20 @@ public class BRAROTIAAppLovinAdsManager : BRAROTIAAdvertiserManager
 	}
 
 	/// <summary>
-	/// The success delegate fires on close, not on the reward-approved event.
+	/// The result is given on close, not on the reward-approved event: success once the reward was
+	/// approved, failure otherwise.
 	/// </summary>
 	private void onRewardedVideoClosed() {
 		SendAdDisplayedEvent(currentRewardedPlacement);
-		if(rewardedSuccesDelegate!=null)
+		if(rewardedVideoApproved && rewardedSuccesDelegate!=null)
 			rewardedSuccesDelegate(currentRewardedPlacement);
+		else if(!rewardedVideoApproved && rewardedFailureDelegate!=null)
+			rewardedFailureDelegate(currentRewardedPlacement);
 	}
 
 	private void onRewardedApproved()
 	{
+		rewardedVideoApproved = true;
 		SendAdDisplayedFromEventCompletedEvent(currentRewardedPlacement);
 	}
 
@@ -345,9 +351,11 @@ public class BRAROTIAAppLovinAdsManager : BRAROTIAAdvertiserManager
 		if (interstitialLoadingState == AppLovinPlacementLoadingState.Loading ||
 		    interstitialLoadingState == AppLovinPlacementLoadingState.Timeout)
 		{
+			// A failure after the timeout is not reported again: the caller was told fail then.
 			if (ev.Contains(interstitialLoadFailEvent))
 			{
-				onInterstitialPlacementLoadingFinish(PlacementFillStatus.fail);
+				if (interstitialLoadingState == AppLovinPlacementLoadingState.Loading)
+					onInterstitialPlacementLoadingFinish(PlacementFillStatus.fail);
 				return;
 			}
 
@@ -375,7 +383,8 @@ public class BRAROTIAAppLovinAdsManager : BRAROTIAAdvertiserManager
 		{
 			if (ev.Contains(rewardedVideoLoadFailEvent))
 			{
-				onRewardVideoPlacementLoadingFinish(PlacementFillStatus.fail);
+				if (rewardedVideoLoadingState == AppLovinPlacementLoadingState.Loading)
+					onRewardVideoPlacementLoadingFinish(PlacementFillStatus.fail);
 				return;
 			}
 

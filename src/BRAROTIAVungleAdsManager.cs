@@ -81,11 +81,12 @@ public class BRAROTIAVungleAdsManager : BRAROTIAAdvertiserManager {
 
     private void VungleAdPlayableEvent(string vunglePlacementId, bool isReady) {
 
-        // Playable events only count while a load is pending or has timed out. Events in other
-        // states are ignored so that late or repeated events cannot fire a completion twice.
+        // Playable events only count while a load is pending, or as a fill after a timeout. Events
+        // in other states, and a not-playable one after the timeout, are ignored so that late or
+        // repeated events cannot fire a completion twice.
         var loadingState = vunglePlacementsLoadingStates[vunglePlacementId];
 
-        if(loadingState == VunglePlacementLoadingState.Loading || loadingState == VunglePlacementLoadingState.Timeout) {
+        if(loadingState == VunglePlacementLoadingState.Loading || (loadingState == VunglePlacementLoadingState.Timeout && isReady)) {
             PlacementFillStatus status = PlacementFillStatus.fail;
             if(isReady) {
                 // A fill that arrives after the timeout is reported apart from a normal success,

@@ -163,6 +163,8 @@ public class RulesAdsTests : RulesTest
             Wait(wait);
         }
         Prepare(4);
+        // A late not-playable event neither answers the request again nor ends the back-off.
+        playable.Invoke(vungle, new object[] { "MWMMEDI32690", false });
         Prepare(0);
         Prepare(4);
         Prepare(0);
@@ -176,6 +178,32 @@ public class RulesAdsTests : RulesTest
             BRAROTIAAdvertiserManager.BRAROTIAAdvertiserCompletionStatus.waiting, BRAROTIAAdvertiserManager.BRAROTIAAdvertiserCompletionStatus.success);
         Assert.Equal(new[] { fail, waiting, fail, waiting, waiting, waiting, success, success }, results);
         Assert.Equal(3, Logged("[Vungle] loadAd").Count);
+    }
+
+    [Fact]
+    public void AppLovinAnswersEachRequestOnceAndRewardsOnlyAnApprovedVideo()
+    {
+        StartAds();
+        var applovin = mediation.GetComponent<BRAROTIAAppLovinAdsManager>();
+        var results = new System.Collections.Generic.List<BRAROTIAAdvertiserManager.BRAROTIAAdvertiserCompletionStatus>();
+        // No fill, and the network's failures only come after the timeouts.
+        NoFill("applovin");
+        AppLovin.SetUnityAdListener("nobody");
+        applovin.prepareInterstitialAd(Death, 0, results.Add);
+        applovin.displayRewardVideoAd(Continue, 0, p => ok++, p => failed++, null, results.Add);
+        Wait(3);
+        Call(applovin, "onAppLovinEventReceived", "LOADINTERFAILED");
+        Call(applovin, "onAppLovinEventReceived", "LOADREWARDEDFAILED");
+        Assert.Equal(Enumerable.Repeat(BRAROTIAAdvertiserManager.BRAROTIAAdvertiserCompletionStatus.fail, 2), results);
+
+        // A rewarded video closed before its reward is approved fails.
+        NoFill();
+        AppLovin.SetUnityAdListener("ObdeRexManager");
+        applovin.displayRewardVideoAd(Continue, 2, p => ok++, p => failed++, null, results.Add);
+        for (var i = 0; i < 180 && Logged("[AppLovin] ShowRewardedInterstitial").Count == 0; i++) Engine.Frame();
+        AppLovin.SetUnityAdListener("nobody");
+        Call(applovin, "onAppLovinEventReceived", "HIDDENREWARDED");
+        Assert.Equal((0, 1), (ok, failed));
     }
 
     [Fact]
