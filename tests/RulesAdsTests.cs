@@ -109,6 +109,18 @@ public class RulesAdsTests : RulesTest
     }
 
     [Fact]
+    public void AMoPubVideoCancelledWhileLoadingIsNotShownOnceLoaded()
+    {
+        StartAds();
+        var mopub = mediation.GetComponent<MoPubAdsManager>();
+        mopub.playRewardVideo(Continue);
+        mopub.cancelRewardVideo();
+        Wait(3);
+        Assert.Single(Logged("[MoPub] onRewardedVideoLoaded"));
+        Assert.Empty(Logged("[MoPub] showRewardedVideo"));
+    }
+
+    [Fact]
     public void AnInterstitialIsPreparedOnceShownFromTheFirstReadyAdvertiserAndFallsBackToMoPub()
     {
         StartAds();

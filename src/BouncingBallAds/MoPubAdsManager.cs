@@ -139,10 +139,11 @@ namespace BouncingBallAds
             MoPubManager.onRewardedVideoLoadedEvent += delegate (string id)
             {
                 _isRequestingRewardVideo = false;
-                // A play call made before the video was loaded is carried out now.
+                // A play call made before the video was loaded is carried out now, unless it was
+                // cancelled meanwhile.
                 if (_showRewardVideoOnceLoaded)
                 {
-                    playRewardVideo(_selectedVideoRewardPlacement);
+                    InternalPlayRewardVideo(_selectedVideoRewardPlacement);
                 }
                 ObdeRexManager.instance.sendMopubMediationEvent(ObdeRexConstants.Type_Ad_Filled, id + ObdeRexConstants.Value_Ad_Filled_Success, id);
             };
