@@ -156,14 +156,22 @@ namespace BouncingBallAds
                 timeoutReward = StartCoroutine(TimeoutReward(10f));
             }
 
-            // Once every provider has been tried, the previous failure delegate is called and the
-            // counter resets.
+            // A new caller's request starts counting again; a retry passes the stored delegate back.
+            if (!ReferenceEquals(failureDelegate, _currentRewardVideoFailureDelegate))
+            {
+                _consecutiveCallForRewardVideo = 0;
+            }
+
+            // Once every provider has been tried, the previous failure delegate is called once, the
+            // timeout stops and the counter resets.
             if (_consecutiveCallForRewardVideo >= _AdProviders.Count)
             {
                 Debug.Log("Calmevia made all the ad manager, stops everything");
+                StopRewardTimeout();
                 if (_currentRewardVideoFailureDelegate != null)
                 {
                     _currentRewardVideoFailureDelegate(placement);
+                    _currentRewardVideoFailureDelegate = null;
                 }
 
                 _consecutiveCallForRewardVideo = 0;
