@@ -41,10 +41,12 @@ namespace BouncingBallAds.AdvertisingIds
 		internal AndroidAdvertisingIdProvider()
 		{
 			
-			// Tracking reads as enabled until the first callback comes back.
+			// Tracking reads as enabled until the first callback comes back. Where the request is
+			// not supported no callback comes, so nothing is pending.
 			_trackingEnabled = true;
 			_isRequestingAdvertisingId = true;
-			Application.RequestAdvertisingIdentifierAsync(RequestAdvertisingIdCallback);
+			if (!Application.RequestAdvertisingIdentifierAsync(RequestAdvertisingIdCallback))
+				_isRequestingAdvertisingId = false;
 
 
 		}
@@ -71,7 +73,8 @@ namespace BouncingBallAds.AdvertisingIds
 			if (string.IsNullOrEmpty(_advertisingId) && !_isRequestingAdvertisingId)
 			{
 				_isRequestingAdvertisingId = true;
-				Application.RequestAdvertisingIdentifierAsync(RequestAdvertisingIdCallback);
+				if (!Application.RequestAdvertisingIdentifierAsync(RequestAdvertisingIdCallback))
+					_isRequestingAdvertisingId = false;
 
 			}
 			return _advertisingId;
