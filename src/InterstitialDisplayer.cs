@@ -25,7 +25,14 @@ public class InterstitialDisplayer : MonoBehaviour
     {
         minimumAmountOfPlayingTime = minimumAmountOfPlayingTimeDefault;
         // Remote Settings can change the threshold, with 20 seconds used when the key is missing.
-        RemoteSettings.Updated += () => minimumAmountOfPlayingTime = RemoteSettings.GetFloat(minimumPlayingTimeKey, minimumAmountOfPlayingTimeDefault);
+        RemoteSettings.Updated += OnRemoteSettingsUpdated;
+    }
+
+    void OnRemoteSettingsUpdated() => minimumAmountOfPlayingTime = RemoteSettings.GetFloat(minimumPlayingTimeKey, minimumAmountOfPlayingTimeDefault);
+
+    void OnDestroy()
+    {
+        RemoteSettings.Updated -= OnRemoteSettingsUpdated;
     }
 
     void Start () {
