@@ -1,11 +1,15 @@
 // Rules of the ad layer: the mediation waterfall in config order with MoPub behind it, the rewarded
 // rotation between MoPub and AdMob with a single failure when nothing fills, Vungle's doubling
-// back-off after timeouts, MoPub's single interstitial retry, and the banner's refresh.
+// back-off after timeouts, MoPub's single interstitial retry, and the banner's refresh; each network
+// failing a placement it has no id for, answering a late load failure only once, AppLovin rewarding
+// only an approved video, and a cancelled MoPub video not shown once loaded.
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using BouncingBallAds;
 using UnityEngine;
 using Xunit;
+using Status = BRAROTIAAdvertiserManager.BRAROTIAAdvertiserCompletionStatus;
 
 public class RulesAdsTests : RulesTest
 {
@@ -84,7 +88,7 @@ public class RulesAdsTests : RulesTest
     public void EachAdvertiserFailsAPlacementItHasNoIdFor()
     {
         StartAds();
-        var results = new System.Collections.Generic.List<BRAROTIAAdvertiserManager.BRAROTIAAdvertiserCompletionStatus>();
+        var results = new List<Status>();
         foreach (var network in mediation.allAdvertiserManagers)
         {
             network.prepareInterstitialAd(AdsConstant.BannerPlacement, 1, results.Add);
@@ -92,7 +96,7 @@ public class RulesAdsTests : RulesTest
             Assert.False(network.isReadyToDisplayInterstitial(AdsConstant.BannerPlacement));
             network.displayInterstitial(AdsConstant.BannerPlacement);
         }
-        Assert.Equal(Enumerable.Repeat(BRAROTIAAdvertiserManager.BRAROTIAAdvertiserCompletionStatus.fail, 6), results);
+        Assert.Equal(Enumerable.Repeat(Status.fail, 6), results);
     }
 
     [Fact]
@@ -168,7 +172,7 @@ public class RulesAdsTests : RulesTest
         Vungle.adPlayableEvent -= (System.Action<string, bool>)playable.CreateDelegate(typeof(System.Action<string, bool>), vungle);
         NoFill("vungle");
 
-        var results = new System.Collections.Generic.List<BRAROTIAAdvertiserManager.BRAROTIAAdvertiserCompletionStatus>();
+        var results = new List<Status>();
         void Prepare(float wait)
         {
             vungle.prepareInterstitialAd(Death, 1, results.Add);
@@ -186,8 +190,7 @@ public class RulesAdsTests : RulesTest
         Prepare(4);
         Prepare(0);
 
-        var (fail, waiting, success) = (BRAROTIAAdvertiserManager.BRAROTIAAdvertiserCompletionStatus.fail,
-            BRAROTIAAdvertiserManager.BRAROTIAAdvertiserCompletionStatus.waiting, BRAROTIAAdvertiserManager.BRAROTIAAdvertiserCompletionStatus.success);
+        var (fail, waiting, success) = (Status.fail, Status.waiting, Status.success);
         Assert.Equal(new[] { fail, waiting, fail, waiting, waiting, waiting, success, success }, results);
         Assert.Equal(3, Logged("[Vungle] loadAd").Count);
     }
@@ -197,7 +200,7 @@ public class RulesAdsTests : RulesTest
     {
         StartAds();
         var applovin = mediation.GetComponent<BRAROTIAAppLovinAdsManager>();
-        var results = new System.Collections.Generic.List<BRAROTIAAdvertiserManager.BRAROTIAAdvertiserCompletionStatus>();
+        var results = new List<Status>();
         // No fill, and the network's failures only come after the timeouts.
         NoFill("applovin");
         AppLovin.SetUnityAdListener("nobody");
@@ -206,7 +209,7 @@ public class RulesAdsTests : RulesTest
         Wait(3);
         Call(applovin, "onAppLovinEventReceived", "LOADINTERFAILED");
         Call(applovin, "onAppLovinEventReceived", "LOADREWARDEDFAILED");
-        Assert.Equal(Enumerable.Repeat(BRAROTIAAdvertiserManager.BRAROTIAAdvertiserCompletionStatus.fail, 2), results);
+        Assert.Equal(Enumerable.Repeat(Status.fail, 2), results);
 
         // A rewarded video closed before its reward is approved fails.
         NoFill();
