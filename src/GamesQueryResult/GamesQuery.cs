@@ -76,7 +76,7 @@ public class GamesQuery : MonoBehaviour {
 
         request.SetRequestHeader("X-App-Id", this.internalGameID);
         request.SetRequestHeader("X-App-Version", Application.version);
-        request.SetRequestHeader("X-App-Version-Int", 10101.ToString());
+        request.SetRequestHeader("X-App-Version-Int", Build.BuildSettings.AppVersion.ToString());
         request.SetRequestHeader("X-Device-Type", GetDeviceType());
     }
 
