@@ -224,13 +224,13 @@ namespace BouncingBallAds
                     }
                 }
             };
-            MoPubManager.onAdCollapsedEvent += delegate (string variable)
+            MoPubManager.onAdCollapsedEvent += delegate (string id)
             {
             };
-            MoPubManager.onAdExpandedEvent += delegate (string variable)
+            MoPubManager.onAdExpandedEvent += delegate (string id)
             {
             };
-            MoPubManager.onAdFailedEvent += delegate (string variable)
+            MoPubManager.onAdFailedEvent += delegate (string id)
             {
                 // A failed banner goes back to Destroyed, so the next DisplayBanner call creates
                 // it again.
@@ -248,21 +248,21 @@ namespace BouncingBallAds
         public void DisplayBanner(bool visible, string placement)
         {
             _selectedBannerPlacement = placement;
-            string text = _placementsDic[placement];
+            string adUnitId = _placementsDic[placement];
             if (!visible)
             {
                 // The previous state is kept so that only a created banner is destroyed. A banner
                 // still in Creating is removed when it loads, by the loaded handler.
-                BannerState internalBannerState = _internalBannerState;
+                BannerState previousBannerState = _internalBannerState;
                 _internalBannerState = BannerState.Destroyed;
-                if (internalBannerState == BannerState.Created)
+                if (previousBannerState == BannerState.Created)
                 {
-                    MoPub.destroyBanner(text);
+                    MoPub.destroyBanner(adUnitId);
                 }
             }
             else if (_internalBannerState == BannerState.Created)
             {
-                MoPub.showBanner(text, ObdeRexManager.instance.interstitialEnable);
+                MoPub.showBanner(adUnitId, ObdeRexManager.instance.interstitialEnable);
                 if (bannerDisplayed != null)
                 {
                     bannerDisplayed(_selectedBannerPlacement);
@@ -271,7 +271,7 @@ namespace BouncingBallAds
             else if (_internalBannerState != BannerState.Creating)
             {
                 _internalBannerState = BannerState.Creating;
-                MoPub.createBanner(text, MoPubAdPosition.BottomCenter);
+                MoPub.createBanner(adUnitId, MoPubAdPosition.BottomCenter);
             }
         }
 
@@ -335,19 +335,19 @@ namespace BouncingBallAds
         public bool playInterstitalAd(string placement, bool waitForReady = true)
         {
             _selectedInterstitialPlacement = placement;
-            string text = _placementsDic[placement];
-            if (_interstitialReady.ContainsKey(text) && _interstitialReady[text])
+            string adUnitId = _placementsDic[placement];
+            if (_interstitialReady.ContainsKey(adUnitId) && _interstitialReady[adUnitId])
             {
                 adID = Guid.Empty;
                 if (intersitialWillDisplay != null)
                 {
                     intersitialWillDisplay();
                 }
-                MoPub.showInterstitialAd(text);
-                ObdeRexManager.instance.sendMopubMediationEvent(ObdeRexConstants.Type_Ad_Displayed, text, text);
+                MoPub.showInterstitialAd(adUnitId);
+                ObdeRexManager.instance.sendMopubMediationEvent(ObdeRexConstants.Type_Ad_Displayed, adUnitId, adUnitId);
                 intersitialDisplayed(_selectedInterstitialPlacement);
                 // A shown ad is used up, and a new one must be loaded before the next show.
-                _interstitialReady[text] = false;
+                _interstitialReady[adUnitId] = false;
                 return true;
             }
             prepareInterstitialAd(placement);
@@ -357,12 +357,12 @@ namespace BouncingBallAds
 
         public void prepareInterstitialAd(string placement)
         {
-            string text = _placementsDic[placement];
-            if (text != null)
+            string adUnitId = _placementsDic[placement];
+            if (adUnitId != null)
             {
                 // The retry budget is reset on each explicit prepare.
                 _interstitialLoadRetryCountdown = nbInterstitialLoadRetry;
-                StartCoroutine(internalPrepareInterstitialAd(text, 0f));
+                StartCoroutine(internalPrepareInterstitialAd(adUnitId, 0f));
             }
         }
 
