@@ -16,8 +16,7 @@ public class Pool<T>
         for (int i = 0; i < capacity; ++i)
         {
 
-            var @object = alloc();
-            _available.Add(@object);
+            _available.Add(alloc());
         }
 
         if (enableAllReference)

@@ -114,8 +114,7 @@ public class WorldTransitionController : MonoBehaviour
         {
             yield return new WaitUntil(() =>
             {
-                bool value = true;
-                return platformSpawner.HasSpawCheckpoint == value;
+                return platformSpawner.HasSpawCheckpoint;
             });
 
             // IsTransiting stays true from the checkpoint spawn until the first landing after the
