@@ -43,7 +43,7 @@ public class SkinSelectionCell : MonoBehaviour
     public void UpdateProgress() {
         if (this._skin.linkedAchievement != null) {
             // percentCompleted runs from 0 to 100 and the shader takes 0 to 1, so 45 becomes 0.45.
-            UpdateForSkin(this._skin, this._skin.unlocked, this._IsSelected, (float)_skin.linkedAchievement.percentCompleted / 100);
+            UpdateForSkin(this._skin, this._skin.unlocked, this._IsSelected, _skin.linkedAchievement.percentCompleted / 100);
         }
         else {
             UpdateForSkin(this._skin, this._skin.unlocked, this._IsSelected, 1);

@@ -23,7 +23,7 @@ public class SkinSelectionList : MonoBehaviour
 			if (s.linkedAchievement != null)
 			{
 				cellContainer.UpdateForSkin(s, s.unlocked, s.id == this.ballSkinsHolder.currentSkin.id,
-					(float)s.linkedAchievement.percentCompleted / 100);
+					s.linkedAchievement.percentCompleted / 100);
 			}
 			else
 			{
